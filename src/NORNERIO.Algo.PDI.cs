@@ -10,10 +10,7 @@ using HalconDotNet;
 using NORNERIO.Define;
 using NORNERIO.Define.PSS;
 using NORNERIO.Algo.PDI;
-using PitOrBump;
-using SsShallowScratch;
 using NORNERIO.Algo;
-using PWInspectionNet;
 
 #endregion
 

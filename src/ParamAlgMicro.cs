@@ -1,6 +1,5 @@
 using NORNERIO.Define;
 using NORNERIO.Define.Algo;
-using NORNERIO.Tools;
 using System;
 using System.ComponentModel;
 using System.Xml.Serialization;

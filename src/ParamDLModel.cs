@@ -1,5 +1,4 @@
 using NORNERIO.Define;
-using NORNERIO.Tools;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 

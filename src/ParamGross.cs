@@ -1,7 +1,5 @@
 using NORNERIO.Define;
 using NORNERIO.Define.Algo;
-using NORNERIO.Tools;
-using CPro.NET.Operator;
 using System;
 using System.ComponentModel;
 using System.Drawing.Imaging;
