@@ -131,11 +131,18 @@ namespace NORNERIO.Algo.PDI
 
         /// <summary>
         /// Reflection deep copy. Only public members are copied, so the private dicParams starts as
-        /// null in the clone.
+        /// null in the clone. DeepCopyHelper leaves dicChildParams empty, so its entries are copied
+        /// here and the typed properties pointed at them.
         /// </summary>
         public object Clone()
         {
-            return DeepCopyHelper.Copy(this);
+            ChildAlgParams clone = (ChildAlgParams)DeepCopyHelper.Copy(this);
+            foreach (KeyValuePair<string, object> kv in dicChildParams)
+            {
+                clone.dicChildParams[kv.Key] = DeepCopyHelper.Copy(kv.Value);
+                clone.updateMeberValues(kv.Key, clone.dicChildParams[kv.Key]);
+            }
+            return clone;
         }
     }
 }

@@ -44,10 +44,10 @@ namespace NORNERIO.Algo.PDI
                     else if (member.MemberType == MemberTypes.Property)
                     {
                         PropertyInfo p = (PropertyInfo)member;
-                        // Properties without a public setter are skipped, so their values are not
-                        // carried into the copy.
+                        // Properties without a public setter, and indexers such as a dictionary's
+                        // Item, are skipped, so their values are not carried into the copy.
                         MethodInfo mSet = p.GetSetMethod(false);
-                        if (mSet != null)
+                        if (mSet != null && p.GetIndexParameters().Length == 0)
                         {
                             object oldValue = p.GetValue(obj, null);
                             if (oldValue is ICloneable)
