@@ -72,10 +72,9 @@ namespace NORNERIO.Algo.PDI
                     dicValue.Add(fY, XOld);
                 }
             }
-            // OrderBy returns a new sequence and is discarded, so both dictionaries stay in file
-            // order. Calculate assumes rows were written in rising Y.
-            dicData.OrderBy(o => o.Key);
-            dicValue.OrderBy(o => o.Key);
+            // Both dictionaries are rebuilt in rising Y, the order that Calculate walks.
+            dicData = dicData.OrderBy(o => o.Key).ToDictionary(o => o.Key, o => o.Value);
+            dicValue = dicValue.OrderBy(o => o.Key).ToDictionary(o => o.Key, o => o.Value);
             sr.Close();
         }
 
@@ -97,14 +96,13 @@ namespace NORNERIO.Algo.PDI
             //先寻找Y大于等于所选Y的左右两条数组
             float K1 = 0;//左边Y
             float K2 = 0;//右边Y
-            // The match is strict, so a Y equal to a table key finds no pair; K1 and K2 stay 0 and
-            // the lookup throws unless 0 is a key. If no pair is found, ElementAt(i + 1) runs past
-            // the end and throws.
+            // A Y equal to a table key takes the first pair that holds it; Y lies within the table,
+            // so a pair is found before ElementAt(i + 1) could run past the end.
             for (int i = 0; i < dicData.Count; i++)
             {
                 float fKeyLast = dicData.ElementAt(i).Key;
                 float fKeyNext = dicData.ElementAt(i + 1).Key;
-                if (fYValue > fKeyLast && fYValue < fKeyNext)
+                if (fYValue >= fKeyLast && fYValue <= fKeyNext)
                 {
                     K1 = fKeyLast;
                     K2 = fKeyNext;
@@ -140,9 +138,8 @@ namespace NORNERIO.Algo.PDI
                 //下面通过范围来选择插值范围
                 for (int i = 0; i < X1.Count; i++)
                 {
-                    // The match is also strict here, so a brightness equal to a table entry leaves
-                    // the bounds at 0 and the weighting uses zeros.
-                    if (fEnergy > X1[i] && fEnergy < X1[i + 1])
+                    // A brightness equal to a table entry takes the first interval that holds it.
+                    if (fEnergy >= X1[i] && fEnergy <= X1[i + 1])
                     {
                         X1_min = X1[i];
                         X1_max = X1[i + 1];
@@ -153,7 +150,7 @@ namespace NORNERIO.Algo.PDI
                 }
                 for (int i = 0; i < X2.Count; i++)
                 {
-                    if (fEnergy > X2[i] && fEnergy < X2[i + 1])
+                    if (fEnergy >= X2[i] && fEnergy <= X2[i + 1])
                     {
                         X2_min = X2[i];
                         X2_max = X2[i + 1];
