@@ -45,23 +45,22 @@ namespace NORNERIO.Algo
         {
             int nBefore = bMax ? (nSize - 1) / 2 : nSize / 2, nAfter = nSize - 1 - nBefore;
             byte[] aRows = new byte[aPix.Length], aOut = new byte[aPix.Length];
-            for (int i = 0; i < aPix.Length; i++)
-            {
-                int r = i / nWidth, c = i % nWidth;
-                byte v = aPix[i];
-                for (int x = Math.Max(0, c - nBefore); x <= Math.Min(nWidth - 1, c + nAfter); x++)
-                    v = bMax ? Math.Max(v, aPix[r * nWidth + x]) : Math.Min(v, aPix[r * nWidth + x]);
-                aRows[i] = v;
-            }
-            for (int i = 0; i < aPix.Length; i++)
-            {
-                int r = i / nWidth, c = i % nWidth;
-                byte v = aRows[i];
-                for (int y = Math.Max(0, r - nBefore); y <= Math.Min(nHeight - 1, r + nAfter); y++)
-                    v = bMax ? Math.Max(v, aRows[y * nWidth + c]) : Math.Min(v, aRows[y * nWidth + c]);
-                aOut[i] = v;
-            }
+            for (int r = 0; r < nHeight; r++)
+                Rank1D(aPix, aRows, r * nWidth, 1, nWidth, nBefore, nAfter, bMax);
+            for (int c = 0; c < nWidth; c++)
+                Rank1D(aRows, aOut, c, nWidth, nHeight, nBefore, nAfter, bMax);
             return aOut;
+        }
+
+        private static void Rank1D(byte[] aSrc, byte[] aDst, int nStart, int nStride, int n, int nBefore, int nAfter, bool bMax)
+        {
+            for (int i = 0; i < n; i++)
+            {
+                byte v = aSrc[nStart + i * nStride];
+                for (int k = Math.Max(0, i - nBefore); k <= Math.Min(n - 1, i + nAfter); k++)
+                    v = bMax ? Math.Max(v, aSrc[nStart + k * nStride]) : Math.Min(v, aSrc[nStart + k * nStride]);
+                aDst[nStart + i * nStride] = v;
+            }
         }
 
         /// <summary>

@@ -134,6 +134,11 @@ namespace NORNERIO.Algo.PDI.Tests
             paramMicro.LightMaxArea = 0;
             PDIAlgTool.InspectByLATO(imgPro, Empty(), Rect(0, 0, 299, 299), paramMicro, new ParamExternal(), out hBlobs);
             Assert.Equal(4, Blobs(hBlobs).Length);
+
+            // An opening over 3 x 3 drops the 2 x 2 spot.
+            paramMicro.DefectOpenSize = 3;
+            PDIAlgTool.InspectByLATO(imgPro, Empty(), Rect(0, 0, 299, 299), paramMicro, new ParamExternal(), out hBlobs);
+            Assert.Equal(new[] { "9@51,61", "9@121,41", "16@201,151" }, Blobs(hBlobs));
         }
 
         [Fact]
