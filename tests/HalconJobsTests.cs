@@ -163,7 +163,7 @@ namespace NORNERIO.Algo.PDI.Tests
         [Fact]
         public void GenInterSectionMappingIdxs_PairsEachOverlapWithItsRegions()
         {
-            HObject hRoi1, hRoi2, hNear1, hNear2;
+            HObject hRoi1, hNear1, hNear2;
             HTuple hvIdx1, hvIdx2;
             HOperatorSet.ConcatObj(Rect(10, 10, 12, 30), Rect(10, 50, 12, 70), out hRoi1);
             HOperatorSet.ConcatObj(hRoi1, Rect(100, 10, 101, 20), out hNear1);

@@ -95,7 +95,6 @@ namespace HalconDotNet
                 case "mean": return dMean;
                 case "deviation": return Math.Sqrt(aValues.Sum(v => (v - dMean) * (v - dMean)) / aValues.Length);
                 case "max": return aValues.Max();
-                case "min": return aValues.Min();
             }
             throw new ArgumentException("feature not supported: " + sFeature);
         }
@@ -332,8 +331,7 @@ namespace HalconDotNet
 
         public static void SelectShapeStd(HObject regions, out HObject selectedRegions, HTuple shape, HTuple percent)
         {
-            RegionData[] aRegions = regions.Regions;
-            selectedRegions = Objs(aRegions.OrderByDescending(r => r.Area).Take(1));
+            selectedRegions = Objs(regions.Regions.OrderByDescending(r => r.Area).Take(1));
         }
 
         public static void SelectShapeProto(HObject regions, HObject pattern, out HObject selectedRegions,

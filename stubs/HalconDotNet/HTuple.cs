@@ -42,7 +42,6 @@ namespace HalconDotNet
         public int[] ToIArr() { return m_aValues.Select(v => (int)ToLong(v)).ToArray(); }
         public HTuple this[long index] { get { return new HTuple(new object[] { m_aValues[index] }); } }
         public void Dispose() { }
-        public override string ToString() { return "[" + string.Join(", ", m_aValues) + "]"; }
 
         internal static long ToLong(object v) { return v is long l ? l : (long)Convert.ToDouble(v); }
         internal static double ToDouble(object v) { return v is long l ? l : Convert.ToDouble(v); }
