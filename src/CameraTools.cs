@@ -82,13 +82,15 @@ namespace NORNERIO.Algo
             CProImage imgDirty = imgBin;
             for (int nTry = 0; iDirtyMaxBlobNum > 0 && hvCount.L > iDirtyMaxBlobNum && nTry < iDirtyMaxTryCount; nTry++)
             {
-                CProImage imgLast = imgDirty;
-                imgDirty = BinaryMorphology(imgDirty, new List<string> { "Dilate" }, new List<int> { iDirtyTryDilateSize });
-                if (imgLast != imgBin)
-                    imgLast.Dispose();
+                CProImage imgDilated = BinaryMorphology(imgDirty, new List<string> { "Dilate" }, new List<int> { iDirtyTryDilateSize });
+                if (imgDirty != imgBin)
+                    imgDirty.Dispose();
+                imgDirty = imgDilated;
                 hBlobs = FindBlobs(imgDirty);
                 HOperatorSet.CountObj(hBlobs, out hvCount);
             }
+            if (imgDirty != imgBin)
+                imgDirty.Dispose();
             if (iMinArea < iMaxArea)
                 HOperatorSet.SelectShape(hBlobs, out hBlobs, "area", "and", iMinArea, iMaxArea);
 
