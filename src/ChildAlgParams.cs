@@ -85,18 +85,19 @@ namespace NORNERIO.Algo.PDI
         }
 
         /// <summary>
-        /// Clears every detector switch, so a detector whose settings are absent from the loaded
-        /// subset stays off.
+        /// Clears the switch of every detector whose settings are absent from the loaded subset, so
+        /// that it stays off. The incoming settings may be this instance's own objects, as
+        /// updateParamList(names) hands them out, so their switches are left alone.
         /// </summary>
-        private void DisableAll()
+        private void DisableAll(Dictionary<string, object> dicKeep)
         {
-            m_paramDLModel.bEnableDL = false;
-            m_paramWuHua.bCheckWuHua = false;
-            m_paramHazeDetect.EnableCrackDefect = false;
-            m_paramPitOrBump.EnablePitOrBump = false;
-            m_paramSsShallowScratchB.EnableScratchDefect = false;
-            m_paramSsShallowScratchB.EnableCrackDefect = false;
-            m_paramLargeParticle.Enable = false;
+            if (!dicKeep.ContainsKey(ALGNAMES.DL)) m_paramDLModel.bEnableDL = false;
+            if (!dicKeep.ContainsKey(ALGNAMES.EPIWUHUA)) m_paramWuHua.bCheckWuHua = false;
+            if (!dicKeep.ContainsKey(ALGNAMES.HAZEDETECT)) m_paramHazeDetect.EnableCrackDefect = false;
+            if (!dicKeep.ContainsKey(ALGNAMES.PITORBUMP)) m_paramPitOrBump.EnablePitOrBump = false;
+            if (!dicKeep.ContainsKey(ALGNAMES.SHALLOWSCRATCHB)) m_paramSsShallowScratchB.EnableScratchDefect = false;
+            if (!dicKeep.ContainsKey(ALGNAMES.SHALLOWSCRATCHB)) m_paramSsShallowScratchB.EnableCrackDefect = false;
+            if (!dicKeep.ContainsKey(ALGNAMES.LARGEPARTICLE)) m_paramLargeParticle.Enable = false;
         }
 
         /// <summary>
@@ -104,9 +105,8 @@ namespace NORNERIO.Algo.PDI
         /// </summary>
         public void updateParamList(Dictionary<string, object> dicParams)
         {
-            // This must run before the loop. Run afterwards, it would switch off the incoming
-            // objects instead of the old ones.
-            DisableAll();
+            // This runs before the loop, so a detector left out is switched off on its old object.
+            DisableAll(dicParams);
             foreach (string key in dicParams.Keys)
             {
                 dicChildParams[key] = dicParams[key];

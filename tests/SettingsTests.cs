@@ -74,6 +74,15 @@ namespace NORNERIO.Algo.PDI.Tests
             Assert.False(childParams.m_paramSsShallowScratchB.EnableCrackDefect);
             Assert.Throws<InvalidCastException>(() => childParams.updateParamList(
                 new Dictionary<string, object> { { ALGNAMES.ALGMICRO, new ParamGross() } }));
+
+            // The subset that updateParamList(names) hands out, edited and passed back.
+            Dictionary<string, object> dicOwn = childParams.updateParamList(new[] { ALGNAMES.DL, ALGNAMES.PITORBUMP });
+            ((ParamDLModel)dicOwn[ALGNAMES.DL]).bEnableDL = true;
+            ((ParamPitOrBump)dicOwn[ALGNAMES.PITORBUMP]).EnablePitOrBump = true;
+            childParams.updateParamList(dicOwn);
+            Assert.True(childParams.m_paramDLModel.bEnableDL);
+            Assert.True(childParams.m_paramPitOrBump.EnablePitOrBump);
+            Assert.False(paramLarge.Enable);
         }
 
         [Fact]
