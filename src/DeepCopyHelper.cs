@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Reflection;
 
 namespace NORNERIO.Algo.PDI
@@ -57,6 +58,11 @@ namespace NORNERIO.Algo.PDI
                         }
                     }
                 }
+                // A list's elements sit behind its indexer, which is skipped above, so they are
+                // copied one by one in the same way.
+                if (obj is IList)
+                    foreach (object oldValue in (IList)obj)
+                        ((IList)objValue).Add(oldValue is ICloneable ? (oldValue as ICloneable).Clone() : Copy(oldValue));
             }
             return objValue;
         }

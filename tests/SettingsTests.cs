@@ -115,6 +115,20 @@ namespace NORNERIO.Algo.PDI.Tests
             Assert.Equal(4.5f, childParams.m_paramAlgMicro.LATLightThrF);
         }
 
+        [Fact]
+        public void Copy_CopiesTheElementsOfListsDeeply()
+        {
+            FusionParam paramFusion = new FusionParam { mode = FUSIONMODE.DIC_DF_1 };
+            paramFusion.lsFusionCHParams.Add(new FusionCHParam { DNdistance = 2, lsAffineParams = { 1.5, 0, 3 } });
+
+            FusionParam copy = (FusionParam)paramFusion.Copy();
+
+            Assert.Equal(FUSIONMODE.DIC_DF_1, copy.mode);
+            Assert.Equal(2, Assert.Single(copy.lsFusionCHParams).DNdistance);
+            Assert.Equal(new[] { 1.5, 0, 3 }, copy.lsFusionCHParams[0].lsAffineParams);
+            Assert.NotSame(paramFusion.lsFusionCHParams[0], copy.lsFusionCHParams[0]);
+        }
+
         [Theory]
         [InlineData(typeof(ParamAlgMicro), "AlgorithmType LightMinArea LightMaxArea LightDefectMaxNum DarkMinArea DarkMaxArea "
             + "DarkDefectMaxNum DefectErodeSize DefectDilateSize DefectOpenSize DefectCloseSize FilterDefectByEngeryAfterMerge "
