@@ -283,8 +283,8 @@ namespace NORNERIO.Algo.PDI
             int height = imgIn.Height;
             bool bNewImageFlag = false;
             // A fresh 8-bit output is made when the given one is missing, has the wrong format or
-            // has the wrong size. That new image is local only, is not returned to the caller and
-            // is never disposed.
+            // has the wrong size. That new image is local only and never reaches the caller, so it
+            // is disposed at the end and false is returned.
             if (imgOut == null) bNewImageFlag = true;
             else if (imgOut.Format != CProData.FormatEnum.FormatUnsignedInt8) bNewImageFlag = true;
             else if (imgOut.Width != width || imgOut.Height != height) bNewImageFlag = true;
@@ -352,7 +352,9 @@ namespace NORNERIO.Algo.PDI
                 aImageOut[i].Dispose();
             }
 
-            return true;
+            if (bNewImageFlag)
+                imgOut.Dispose();
+            return !bNewImageFlag;
         }
 
         /// <summary>

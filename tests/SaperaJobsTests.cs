@@ -45,8 +45,11 @@ namespace NORNERIO.Algo.PDI.Tests
             CProImage imgIn = Gray(301, 303, 100, (40, 40, 3, 3, 200), (30, 250, 2, 2, 30), (220, 60, 1, 1, 180), (300, 298, 2, 2, 10));
             CProImage imgOut = new CProImage(301, 303, CProData.FormatEnum.FormatUnsignedInt8);
 
-            PDIAlgTool.LocalAdaptThreshOptimize(imgIn, imgOut, 51, 51, CProBasic.ThreshOffsetMethod.ThreshOffsetStdDev,
-                5, 5, 0, true, CProBasic.ThreshLevelType.ThreshULDynamicLevels, CProBasic.ThreshResultType.ThreshKeepLev);
+            Assert.True(PDIAlgTool.LocalAdaptThreshOptimize(imgIn, imgOut, 51, 51, CProBasic.ThreshOffsetMethod.ThreshOffsetStdDev,
+                5, 5, 0, true, CProBasic.ThreshLevelType.ThreshULDynamicLevels, CProBasic.ThreshResultType.ThreshKeepLev));
+            // An output of another size cannot take the result.
+            Assert.False(PDIAlgTool.LocalAdaptThreshOptimize(imgIn, Empty(), 51, 51, CProBasic.ThreshOffsetMethod.ThreshOffsetStdDev,
+                5, 5, 0, true, CProBasic.ThreshLevelType.ThreshULDynamicLevels, CProBasic.ThreshResultType.ThreshKeepLev));
 
             byte[] aIn = Pixels(imgIn), aOut = Pixels(imgOut);
             Assert.Equal(18, aOut.Count(v => v == 255));
