@@ -1244,11 +1244,11 @@ namespace NORNERIO.Algo.PDI
                     hv_MaxAnisometry).TupleConcat(1));
                 ho_SelectRegions1.Dispose();
                 // Blobs of 5000 pixels or more are kept whatever their shape, on top of the blobs
-                // that pass the shape filter.
+                // that pass the shape filter, even when none of those does.
                 HOperatorSet.SelectShape(ho_SelectRegions3, out ho_SelectRegions1, "area", "and",
                     5000, 999009999);
                 ho_LargeParticle.Dispose();
-                HOperatorSet.Union2(ho_SelectRegions2, ho_SelectRegions1, out ho_LargeParticle
+                HOperatorSet.ConcatObj(ho_SelectRegions2, ho_SelectRegions1, out ho_LargeParticle
                     );
                 ho_RegionLightBlob.Dispose();
                 HOperatorSet.Connection(ho_LargeParticle, out ho_RegionLightBlob);

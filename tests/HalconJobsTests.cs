@@ -156,8 +156,11 @@ namespace NORNERIO.Algo.PDI.Tests
             HObject hImage = Halcon(300, 300, 20, (100, 100, 3, 3, 250), (200, 200, 3, 3, 220), (150, 60, 6, 6, 210));
 
             PDIAlgTool.MacroDetect(hImage, hRoi, out hFound, 30, 240, 4, 0.5, 0, 2, 0, 3, 0);
-
             Assert.Equal(new[] { "9@101,101", "36@152,62" }, Blobs(hFound));
+
+            // A bar of 5200 pixels fails the shape filter but is kept for its size, with no other particle.
+            PDIAlgTool.MacroDetect(Halcon(300, 300, 20, (20, 140, 260, 20, 250)), hRoi, out hFound, 30, 240, 4, 0.5, 0, 2, 0, 3, 0);
+            Assert.Equal(new[] { "5200@149,149" }, Blobs(hFound));
         }
 
         [Fact]
