@@ -20,9 +20,9 @@ namespace NORNERIO.Algo.PDI
         {
             dicData.Clear();
             dicValue.Clear();
-            // Any bad number or duplicate Y throws before Close is reached, and the reader is then
-            // left open.
-            StreamReader sr = File.OpenText(sCalibrationData);
+            // Any bad number or duplicate Y throws before Close is reached; the using declaration
+            // still closes the reader then.
+            using StreamReader sr = File.OpenText(sCalibrationData);
             string strLine;
             bool isEnergyValue = true;
             List<float> lsEnergy = new List<float>();
@@ -63,9 +63,11 @@ namespace NORNERIO.Algo.PDI
 
                     foreach (float item in X)
                     {
-                        // IndexOf returns the first match, so equal brightness values in one row
-                        // all take the reflectance of the first such column.
-                        XOld.Add(lsEnergy[XTrace.IndexOf(item)]);
+                        // IndexOf returns the first match, so each column found is marked as taken
+                        // and equal brightness values in one row keep their own reflectances.
+                        int nIndex = XTrace.IndexOf(item);
+                        XOld.Add(lsEnergy[nIndex]);
+                        XTrace[nIndex] = float.NaN;
                     }
                     // A Y value that appears twice throws here.
                     dicData.Add(fY, X);

@@ -37,6 +37,8 @@ namespace NORNERIO.Algo.PDI.Tests
             Assert.InRange(calibration.Calculate(100, 62), 21f, 22.5f);
             Assert.InRange(calibration.Calculate(150, 60), 15f, 20f);
             Assert.InRange(calibration.Calculate(250, 70), 20f, 25f);
+            // The last row's Y, and the last brightness of row 200.
+            Assert.InRange(calibration.Calculate(300, 75), 24f, 26f);
         }
 
         [Fact]
