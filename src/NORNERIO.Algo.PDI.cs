@@ -491,6 +491,7 @@ namespace NORNERIO.Algo.PDI
                 CProBasic.ThreshOffsetMethod.ThreshOffsetConstant,
                 (float)paramAlgMicro.RSNRDarkThrF, (float)paramAlgMicro.RSNRLightThrF, 0,
                 true, CProBasic.ThreshLevelType.ThreshULDynamicLevels, CProBasic.ThreshResultType.ThreshKeepLev);
+            cProBasic.Dispose();
 
 
             CProImage imgDrak = CameraTools.BinaryMorphology(imgTemp1,
@@ -537,6 +538,7 @@ namespace NORNERIO.Algo.PDI
                 CProBasic.ThreshOffsetMethod.ThreshOffsetConstant,
                 (float)paramAlgMicro.RSNRDarkThrF, (float)paramAlgMicro.RSNRLightThrF, 0,
                 true, CProBasic.ThreshLevelType.ThreshULDynamicLevels, CProBasic.ThreshResultType.ThreshKeepLev);
+            cProBasic.Dispose();
 
 
             CProImage imgDrak = CameraTools.BinaryMorphology(imgTemp1,
@@ -786,6 +788,7 @@ namespace NORNERIO.Algo.PDI
 
             //暗特圖像計算
 
+            mean_image.Dispose();
             HOperatorSet.GrayClosingShape(imgGray,
                                            out mean_image,
                                            paramAlgMicro.LATDarkNSize,
@@ -1420,6 +1423,8 @@ namespace NORNERIO.Algo.PDI
             hv_Idx1 = hv_startfrom;
             hv_Idx2 = hv_startlen;
             
+            if (dNDistance > 0)
+                ho_ROI1.Dispose();
             ho_Intersection.Dispose();
             ho_InterUnion.Dispose();
             ho_ConnectedRegions1.Dispose();
