@@ -55,8 +55,6 @@ namespace NORNERIO.Algo.PDI
             HOperatorSet.GenEmptyObj(out ho_Ellipse2);
             HOperatorSet.GenEmptyObj(out ho_Region1);
 
-            #region new code
-            
             using (HDevDisposeHelper dh = new HDevDisposeHelper())
             {
                 // The sign is inverted so that GenEllipse and HomMat2dRotate below both use the
@@ -176,7 +174,6 @@ namespace NORNERIO.Algo.PDI
             // Thickens the one-pixel line so that Difference actually separates the cap from the
             // ellipse.
             HOperatorSet.DilationRectangle1(ho_Region1, out ho_Region1, 2, 2);
-            #endregion
             
             ho_Mask.Dispose();
             HOperatorSet.Difference(ho_Ellipse2, ho_Region1, out ho_Mask);
@@ -1440,8 +1437,6 @@ namespace NORNERIO.Algo.PDI
         /// </summary>
         private static void GenInternalMapping(HObject hoROI0, HObject hoROI1, out HTuple hvSIdx0, out HTuple hvSIdx1)
         {
-            #region new code
-            
             HObject hoIntersection;
             HOperatorSet.Intersection(hoROI0, hoROI1, out hoIntersection);
             HObject hoInter1Only, hoInter2Union, hoInter2Union1;
@@ -1581,8 +1576,6 @@ namespace NORNERIO.Algo.PDI
             hoInter1Only.Dispose();
             hoInter2Union.Dispose();
             hoInter2Union1.Dispose();
-
-            #endregion
         }
     }
 }
