@@ -49,7 +49,7 @@ namespace NORNERIO.Algo.PDI
                     for (int i = 1; i < strTemp.Length; i++)
                     {
                         string str = strTemp[i];
-                        float value = (float)float.Parse(str);
+                        float value = float.Parse(str);
                         X.Add(value);
                     }
 

@@ -375,7 +375,7 @@ namespace NORNERIO.Algo.PDI
             HObject regLargeParticle = null;
             // The area of a 1000 µm diameter circle in pixels: π·(1000/px/2)². For example, at 2
             // µm per pixel this is π·250² ≈ 196349.
-            int largeParticleArea = (int)(Math.Pow((double)1000 / paramExternal.dPixelToMicron / 2, 2) * Math.PI);
+            int largeParticleArea = (int)(Math.Pow(1000 / paramExternal.dPixelToMicron / 2, 2) * Math.PI);
             HOperatorSet.GenEmptyObj(out regLargeParticle);
             HObject hImg;
             Convert_Sapera_Halcon.CProImage2HalconImage(imgPro, out hImg);
@@ -428,7 +428,7 @@ namespace NORNERIO.Algo.PDI
                               true, CProBasic.ThreshLevelType.ThreshULDynamicLevels, CProBasic.ThreshResultType.ThreshKeepLev);
 
             HObject regLargeParticle = null;
-            int largeParticleArea = (int)(Math.Pow((double)1000 / paramExternal.dPixelToMicron / 2, 2) * Math.PI);
+            int largeParticleArea = (int)(Math.Pow(1000 / paramExternal.dPixelToMicron / 2, 2) * Math.PI);
             HOperatorSet.GenEmptyObj(out regLargeParticle);
             HObject hImg;
             Convert_Sapera_Halcon.CProImage2HalconImage(imgPro, out hImg);
@@ -486,7 +486,7 @@ namespace NORNERIO.Algo.PDI
             cProBasic.LocalAdaptThresh(imgPro, imgTemp1,
                 paramAlgMicro.RSNRLightNSize, paramAlgMicro.RSNRLightNSize,
                 CProBasic.ThreshOffsetMethod.ThreshOffsetConstant,
-                (float)paramAlgMicro.RSNRDarkThrF, (float)paramAlgMicro.RSNRLightThrF, 0,
+                paramAlgMicro.RSNRDarkThrF, paramAlgMicro.RSNRLightThrF, 0,
                 true, CProBasic.ThreshLevelType.ThreshULDynamicLevels, CProBasic.ThreshResultType.ThreshKeepLev);
             cProBasic.Dispose();
 
@@ -533,7 +533,7 @@ namespace NORNERIO.Algo.PDI
             cProBasic.LocalAdaptThresh(imgPro, imgTemp1,
                 paramAlgMicro.RSNRLightNSize, paramAlgMicro.RSNRLightNSize,
                 CProBasic.ThreshOffsetMethod.ThreshOffsetConstant,
-                (float)paramAlgMicro.RSNRDarkThrF, (float)paramAlgMicro.RSNRLightThrF, 0,
+                paramAlgMicro.RSNRDarkThrF, paramAlgMicro.RSNRLightThrF, 0,
                 true, CProBasic.ThreshLevelType.ThreshULDynamicLevels, CProBasic.ThreshResultType.ThreshKeepLev);
             cProBasic.Dispose();
 
@@ -1323,7 +1323,7 @@ namespace NORNERIO.Algo.PDI
             {
                 Directory.CreateDirectory(strLogDir);
             }
-            string strDateTime = DateTime.Now.ToShortDateString().ToString();
+            string strDateTime = DateTime.Now.ToShortDateString();
             strDateTime = strDateTime.Replace("/", "_");
             string FilePath = string.Format(@"{0}Log_PWAlg_{1}.text", strLogDir, strDateTime);
             // The file is opened to append for each call. Concurrent callers may collide on the
@@ -1333,7 +1333,7 @@ namespace NORNERIO.Algo.PDI
 
             if(bWithTime)
             {
-                string strTime = DateTime.Now.ToLongTimeString().ToString();
+                string strTime = DateTime.Now.ToLongTimeString();
                 string strWrite = string.Format("{0}--{1}\r\n", strTime, strLog);
                 sw.Write(strWrite);
             }else
