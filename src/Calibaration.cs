@@ -163,16 +163,11 @@ namespace NORNERIO.Algo.PDI
                 }
                 //欧几里德公式根据距离的反比定权 
 
-                float fNXMin = K1;
-                float fXMin = K1;
-                float fNXMax = K2;
-                float fXMax = K2;
-
                 //x:Y坐标  y:X坐标
-                float d1 = (float)Math.Sqrt(Math.Pow(fYValue - fXMin, 2) + Math.Pow(X1_min - fEnergy, 2));
-                float d2 = (float)Math.Sqrt(Math.Pow(fYValue - fXMin, 2) + Math.Pow(X1_max - fEnergy, 2));
-                float d3 = (float)Math.Sqrt(Math.Pow(fYValue - fXMax, 2) + Math.Pow(X2_min - fEnergy, 2));
-                float d4 = (float)Math.Sqrt(Math.Pow(fYValue - fXMax, 2) + Math.Pow(X2_max - fEnergy, 2));
+                float d1 = (float)Math.Sqrt(Math.Pow(fYValue - K1, 2) + Math.Pow(X1_min - fEnergy, 2));
+                float d2 = (float)Math.Sqrt(Math.Pow(fYValue - K1, 2) + Math.Pow(X1_max - fEnergy, 2));
+                float d3 = (float)Math.Sqrt(Math.Pow(fYValue - K2, 2) + Math.Pow(X2_min - fEnergy, 2));
+                float d4 = (float)Math.Sqrt(Math.Pow(fYValue - K2, 2) + Math.Pow(X2_max - fEnergy, 2));
 
                 //权重反转，距离越近，权重越大
                 float d = (((d2 * d3 * d4) + (d1 * d3 * d4) + (d1 * d2 * d4) + (d1 * d3 * d2)));

@@ -481,8 +481,6 @@ namespace NORNERIO.Algo.PDI
                                          out HObject lsAllBlobs)
         {
             CProBasic cProBasic = new CProBasic();
-            HTuple regionarea;
-            HOperatorSet.RegionFeatures(hRegMask, "area", out regionarea);
             cProBasic.LocalAdaptThresh(imgPro, imgTemp1,
                 paramAlgMicro.RSNRLightNSize, paramAlgMicro.RSNRLightNSize,
                 CProBasic.ThreshOffsetMethod.ThreshOffsetConstant,
@@ -658,10 +656,6 @@ namespace NORNERIO.Algo.PDI
             HOperatorSet.GenEmptyObj(out hDelataImage);
 
             HObject mean_image = new HObject();
-            HObject delta_image_light = new HObject();
-            HObject delta_image_dark = new HObject();
-            HObject even_gray_enhanced = new HObject();
-            HObject even_delta_3d_light = new HObject();
             HObject even_normal_light = new HObject();
             HObject even_normal_dark = new HObject();
 
@@ -730,10 +724,6 @@ namespace NORNERIO.Algo.PDI
             }
 
             mean_image.Dispose();
-            delta_image_light.Dispose();
-            delta_image_dark.Dispose();
-            even_gray_enhanced.Dispose();
-            even_delta_3d_light.Dispose();
             even_normal_light.Dispose();
             even_normal_dark.Dispose();
         }
@@ -755,12 +745,8 @@ namespace NORNERIO.Algo.PDI
             HObject mean_image = new HObject();
             HObject delta_image_light = new HObject();
             HObject delta_image_dark = new HObject();
-            HObject even_gray_enhanced = new HObject();
-            HObject even_delta_3d_light = new HObject();
             HObject even_normal_light = new HObject();
             HObject even_normal_dark = new HObject();
-            HObject delta_image_light_1 = new HObject();
-            HObject delta_image_dark_1 = new HObject();
 
             HOperatorSet.GrayOpeningShape(imgGray,
                                           out mean_image,
@@ -853,12 +839,8 @@ namespace NORNERIO.Algo.PDI
             mean_image.Dispose();
             delta_image_light.Dispose();
             delta_image_dark.Dispose();
-            even_gray_enhanced.Dispose();
-            even_delta_3d_light.Dispose();
             even_normal_light.Dispose();
             even_normal_dark.Dispose();
-            delta_image_light_1.Dispose();
-            delta_image_dark_1.Dispose();
         }
 
         /// <summary>
