@@ -24,7 +24,7 @@ namespace NORNERIO.Algo.PDI
         public ParamLargeParticle m_paramLargeParticle { get; set; }
 
         /// <summary>
-        /// Each entry holds the same object as the matching typed property. updateMeberValues keeps
+        /// Each entry holds the same object as the matching typed property. updateMemberValues keeps
         /// the two in step.
         /// </summary>
         public Dictionary<string, object> dicChildParams = null;
@@ -112,11 +112,11 @@ namespace NORNERIO.Algo.PDI
                 dicChildParams[key] = dicParams[key];
                 // A value of the wrong type throws InvalidCastException here, after dicChildParams
                 // has already stored it.
-                updateMeberValues(key, dicParams[key]);
+                updateMemberValues(key, dicParams[key]);
             }
         }
 
-        private void updateMeberValues(string sParamName, object value)
+        private void updateMemberValues(string sParamName, object value)
         {
             if       (sParamName == ALGNAMES.EXTERNAL)       { m_paramExternal       = (ParamExternal)value;       } 
             else if  (sParamName == ALGNAMES.ALGMICRO)       { m_paramAlgMicro       = (ParamAlgMicro)value;       } 
@@ -140,7 +140,7 @@ namespace NORNERIO.Algo.PDI
             foreach (KeyValuePair<string, object> kv in dicChildParams)
             {
                 clone.dicChildParams[kv.Key] = DeepCopyHelper.Copy(kv.Value);
-                clone.updateMeberValues(kv.Key, clone.dicChildParams[kv.Key]);
+                clone.updateMemberValues(kv.Key, clone.dicChildParams[kv.Key]);
             }
             return clone;
         }
