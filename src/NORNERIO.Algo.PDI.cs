@@ -392,7 +392,7 @@ namespace NORNERIO.Algo.PDI
             regLargeParticle.Dispose();
 
 
-            CProImage imgDrak = CameraTools.BinaryMorphology(imgTemp1,
+            CProImage imgBin = CameraTools.BinaryMorphology(imgTemp1,
                 new List<string> { "Close", "Dilate", "Open", "Erode" },
                 new List<int>
                 {
@@ -401,9 +401,9 @@ namespace NORNERIO.Algo.PDI
                 });
 
             if (aLocalMask != null)
-                WaferMask.MakeMaskImageEx(imgDrak, aLocalMask, 0);
+                WaferMask.MakeMaskImageEx(imgBin, aLocalMask, 0);
 
-            CameraTools.BlobAnalysis(iRow, iCol, imgDrak, imgGray, imgDelta,
+            CameraTools.BlobAnalysis(iRow, iCol, imgBin, imgGray, imgDelta,
                 aGlobalMask,
                 iOffsetX, iOffsetY,
                 paramAlgMicro.LightMinArea, paramAlgMicro.LightMaxArea,
@@ -442,7 +442,7 @@ namespace NORNERIO.Algo.PDI
             hImg.Dispose();
             regLargeParticle.Dispose();
 
-            CProImage imgDrak = CameraTools.BinaryMorphology(imgTemp1,
+            CProImage imgBin = CameraTools.BinaryMorphology(imgTemp1,
                 new List<string> { "Close", "Dilate", "Open", "Erode" },
                 new List<int>
                 {
@@ -452,7 +452,7 @@ namespace NORNERIO.Algo.PDI
 
             HOperatorSet.GenEmptyObj(out lsAllBlobs);
             HObject halimg;
-            Convert_Sapera_Halcon.CProImage2HalconImage(imgDrak, out halimg);
+            Convert_Sapera_Halcon.CProImage2HalconImage(imgBin, out halimg);
             // The thresholded output marks defects at 255, so only those pixels are kept.
             HOperatorSet.Threshold(halimg, out lsAllBlobs, 255, 255);
             HOperatorSet.Intersection(lsAllBlobs, hRegMask, out lsAllBlobs);
@@ -489,7 +489,7 @@ namespace NORNERIO.Algo.PDI
             cProBasic.Dispose();
 
 
-            CProImage imgDrak = CameraTools.BinaryMorphology(imgTemp1,
+            CProImage imgBin = CameraTools.BinaryMorphology(imgTemp1,
                 new List<string> { "Close", "Dilate", "Open", "Erode" },
                 new List<int>
                 {
@@ -499,7 +499,7 @@ namespace NORNERIO.Algo.PDI
 
             HOperatorSet.GenEmptyObj(out lsAllBlobs);
             HObject halimg;
-            Convert_Sapera_Halcon.CProImage2HalconImage(imgDrak, out halimg);
+            Convert_Sapera_Halcon.CProImage2HalconImage(imgBin, out halimg);
             HOperatorSet.Threshold(halimg, out lsAllBlobs, 255, 255);
             HOperatorSet.Intersection(lsAllBlobs, hRegMask, out lsAllBlobs);
             HOperatorSet.Connection(lsAllBlobs, out lsAllBlobs);
@@ -536,7 +536,7 @@ namespace NORNERIO.Algo.PDI
             cProBasic.Dispose();
 
 
-            CProImage imgDrak = CameraTools.BinaryMorphology(imgTemp1,
+            CProImage imgBin = CameraTools.BinaryMorphology(imgTemp1,
                 new List<string> { "Close", "Dilate", "Open", "Erode" },
                 new List<int>
                 {
@@ -545,9 +545,9 @@ namespace NORNERIO.Algo.PDI
                 });
 
             if (aLocalMask != null)
-                WaferMask.MakeMaskImageEx(imgDrak, aLocalMask, 0);
+                WaferMask.MakeMaskImageEx(imgBin, aLocalMask, 0);
 
-            CameraTools.BlobAnalysis(iRow,iCol,imgDrak, imgGray, imgDelta,
+            CameraTools.BlobAnalysis(iRow,iCol,imgBin, imgGray, imgDelta,
                 aGlobalMask,
                 iOffsetX, iOffsetY,
                 paramAlgMicro.LightMinArea, paramAlgMicro.LightMaxArea,
@@ -649,11 +649,11 @@ namespace NORNERIO.Algo.PDI
                                               ParamAlgMicro paramAlgMicro,
                                               out HObject lsLightBlobs,
                                               out HObject lsDarkBlobs,
-                                              out HObject hDelataImage)
+                                              out HObject hDeltaImage)
         {
             HOperatorSet.GenEmptyObj(out lsLightBlobs);
             HOperatorSet.GenEmptyObj(out lsDarkBlobs);
-            HOperatorSet.GenEmptyObj(out hDelataImage);
+            HOperatorSet.GenEmptyObj(out hDeltaImage);
 
             HObject mean_image = new HObject();
             HObject even_normal_light = new HObject();
@@ -736,11 +736,11 @@ namespace NORNERIO.Algo.PDI
                                              ParamAlgMicro paramAlgMicro,
                                              out HObject lsLightBlobs,
                                              out HObject lsDarkBlobs,
-                                             out HObject hDelataImage)
+                                             out HObject hDeltaImage)
         {
             HOperatorSet.GenEmptyObj(out lsLightBlobs);
             HOperatorSet.GenEmptyObj(out lsDarkBlobs);
-            HOperatorSet.GenEmptyObj(out hDelataImage);
+            HOperatorSet.GenEmptyObj(out hDeltaImage);
 
             HObject mean_image = new HObject();
             HObject delta_image_light = new HObject();
@@ -907,7 +907,7 @@ namespace NORNERIO.Algo.PDI
             HObject ho_SelectedRegions = null, ho_ExpandRegion = null;
             HObject ho_GrayRegionUnion1 = null, ho_RegionFillUP = null;
             HObject ho_AllConnectedRegions = null, ho_RemoveRegion = null;
-            HObject ho_ImageMedian = null, ho_ImalgeGrayClose = null;
+            HObject ho_ImageMean = null, ho_ImageGrayClose = null;
             HObject ho_ImageROIMean = null;
             HObject ho_GrayRegion = null, ho_ConnectedRegions1 = null;
             HObject ho_RegionClosing1 = null, ho_SelectRegions3 = null;
@@ -941,8 +941,8 @@ namespace NORNERIO.Algo.PDI
             HOperatorSet.GenEmptyObj(out ho_RegionFillUP);
             HOperatorSet.GenEmptyObj(out ho_AllConnectedRegions);
             HOperatorSet.GenEmptyObj(out ho_RemoveRegion);
-            HOperatorSet.GenEmptyObj(out ho_ImageMedian);
-            HOperatorSet.GenEmptyObj(out ho_ImalgeGrayClose);
+            HOperatorSet.GenEmptyObj(out ho_ImageMean);
+            HOperatorSet.GenEmptyObj(out ho_ImageGrayClose);
             HOperatorSet.GenEmptyObj(out ho_ImageROIMean);
             HOperatorSet.GenEmptyObj(out ho_GrayRegion);
             HOperatorSet.GenEmptyObj(out ho_ConnectedRegions1);
@@ -965,8 +965,8 @@ namespace NORNERIO.Algo.PDI
 
                 if ((int)(new HTuple(hv_ImageType.TupleEqual(1))) != 0)
                 {
-                    ho_ImageMedian.Dispose();
-                    HOperatorSet.MeanImage(ho_Image, out ho_ImageMedian, 500, 500);
+                    ho_ImageMean.Dispose();
+                    HOperatorSet.MeanImage(ho_Image, out ho_ImageMean, 500, 500);
                     HOperatorSet.Intensity(ho_ROI, ho_Image, out hv_Mean, out hv_Deviation);
                     // The fixed bright threshold of 220 is only applied when the ROI mean is below
                     // 200. On brighter wafers it would flag most of the surface.
@@ -981,7 +981,7 @@ namespace NORNERIO.Algo.PDI
                         HOperatorSet.GenEmptyObj(out ho_RegionLightBlob);
                     }
                     ho_RegionDarkBlob.Dispose();
-                    HOperatorSet.DynThreshold(ho_Image, ho_ImageMedian, out ho_RegionDarkBlob,
+                    HOperatorSet.DynThreshold(ho_Image, ho_ImageMean, out ho_RegionDarkBlob,
                         hv_DarkThresh, "dark");
                     HObject temp1;
                     HOperatorSet.Intersection(ho_RegionDarkBlob, ho_ROI, out temp1);
@@ -1106,8 +1106,8 @@ namespace NORNERIO.Algo.PDI
                 ho_RegionFillUP.Dispose();
                 ho_AllConnectedRegions.Dispose();
                 ho_RemoveRegion.Dispose();
-                ho_ImageMedian.Dispose();
-                ho_ImalgeGrayClose.Dispose();
+                ho_ImageMean.Dispose();
+                ho_ImageGrayClose.Dispose();
                 ho_ImageROIMean.Dispose();
                 ho_GrayRegion.Dispose();
                 ho_ConnectedRegions1.Dispose();
@@ -1136,14 +1136,14 @@ namespace NORNERIO.Algo.PDI
             {
                 ho_RegionLightBlob.Dispose();
                 HOperatorSet.MedianImage(ho_Image, out ho_RegionLightBlob, "circle", 1, "mirrored");
-                ho_ImalgeGrayClose.Dispose();
-                HOperatorSet.GrayClosingRect(ho_RegionLightBlob, out ho_ImalgeGrayClose, 3, 3);
+                ho_ImageGrayClose.Dispose();
+                HOperatorSet.GrayClosingRect(ho_RegionLightBlob, out ho_ImageGrayClose, 3, 3);
                 ho_ImageROIMean.Dispose();
                 // A 500×1 mean gives a row-wise background, so the light dynamic threshold follows
                 // horizontal intensity changes.
-                HOperatorSet.MeanImage(ho_ImalgeGrayClose, out ho_ImageROIMean, 500, 1);
+                HOperatorSet.MeanImage(ho_ImageGrayClose, out ho_ImageROIMean, 500, 1);
                 ho_RegionDarkBlob.Dispose();
-                HOperatorSet.DynThreshold(ho_ImalgeGrayClose, ho_ImageROIMean, out ho_RegionDarkBlob,
+                HOperatorSet.DynThreshold(ho_ImageGrayClose, ho_ImageROIMean, out ho_RegionDarkBlob,
                     40, "light");
                 ho_ConnectedRegions1.Dispose();
                 HOperatorSet.Connection(ho_RegionDarkBlob, out ho_ConnectedRegions1);
